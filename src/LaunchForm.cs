@@ -6,7 +6,7 @@ namespace SecondEye.Launcher;
 
 internal sealed class LaunchForm : Form
 {
-    private const string Api = "https://updates.example";
+    private static readonly string Api = Environment.GetEnvironmentVariable("LAUNCHER_API") ?? "https://updates.example";
     private static readonly Color Bg = Color.FromArgb(11, 13, 16), Card = Color.FromArgb(18, 21, 26),
         Line = Color.FromArgb(57, 64, 74), Ink = Color.FromArgb(236, 238, 241),
         Muted = Color.FromArgb(163, 170, 181), Sand = Color.FromArgb(205, 187, 148),
@@ -333,8 +333,8 @@ internal sealed class LaunchForm : Form
     private static async Task DownloadPackageAsync(HttpClient http, string zip)
     {
         // File.Create truncates, so the retry overwrites the first download.
-        await using var remote = await http.GetStreamAsync(Api.TrimEnd('/') + "/update/download");
-        await using var local = File.Create(zip);
+        using var remote = await http.GetStreamAsync(Api.TrimEnd('/') + "/update/download");
+        using var local = File.Create(zip);
 
         await remote.CopyToAsync(local);
     }
@@ -583,8 +583,10 @@ internal sealed class LaunchForm : Form
     {
         var shortcut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), "Programs", "SecondEye.lnk");
         Directory.CreateDirectory(Path.GetDirectoryName(shortcut)!);
-        // Without the WScript.Shell COM class no shortcut is made and no error is raised.
-        var shellType = Type.GetTypeFromProgID("WScript.Shell");
+        // Without the WScript.Shell COM class no shortcut is made and no error is raised. Mono has
+        // no COM activation and throws instead of returning null.
+        Type? shellType;
+        try { shellType = Type.GetTypeFromProgID("WScript.Shell"); } catch (NotImplementedException) { return; }
 
         if (shellType is null)
         {
