@@ -152,7 +152,7 @@ internal sealed class LaunchForm : Form
 
                 // The status is replaced only while it still shows a placeholder. This keeps the
                 // "is ready" text set by ShouldPause.
-                if (string.IsNullOrWhiteSpace(_status.Text) || _status.Text.StartsWith("Checking", StringComparison.Ordinal) || _status.Text.StartsWith("Accept", StringComparison.Ordinal))
+                if (string.IsNullOrWhiteSpace(_status.Text) || _status.Text.StartsWith("Checking", StringComparison.Ordinal) || _status.Text.StartsWith("Accept", StringComparison.Ordinal) || _status.Text.StartsWith("Installing", StringComparison.Ordinal))
                 {
                     Status("SecondEye is ready. Read the changelog, then start.");
                 }
