@@ -6,8 +6,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 release=${RELEASE:-/tmp/secondeye-release}
-dotnet build -v q -nologo src >/dev/null
-dotnet build -v q -nologo stubs/app >/dev/null
+dotnet build -v q -nologo src
+dotnet build -v q -nologo stubs/app
 python3 stubs/publish.py "$release" "${VERSION:-1.0.0}" "${NOTE:-First release of the app stand-in.}" stubs/app/bin/Debug/net48/SecondEye.exe
 port=$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
 python3 -m http.server --bind 127.0.0.1 --directory "$release" "$port" >/dev/null 2>&1 &
