@@ -13,5 +13,5 @@ port=$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0));
 python3 -m http.server --bind 127.0.0.1 --directory "$release" "$port" >/dev/null 2>&1 &
 trap 'kill $!' EXIT
 exe=src/bin/Debug/net48/${1:-SecondEye}.exe
-[ -e "$exe" ] || { cp src/bin/Debug/net48/SecondEye.exe "$exe"; cp src/bin/Debug/net48/SecondEye.exe.config "$exe.config"; }
+[ -z "${1:-}" ] || { cp src/bin/Debug/net48/SecondEye.exe "$exe"; cp src/bin/Debug/net48/SecondEye.exe.config "$exe.config"; }
 LAUNCHER_API=http://127.0.0.1:$port MONO_IOMAP=all mono "$exe"
