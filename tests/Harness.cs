@@ -28,10 +28,16 @@ public sealed class Server : IDisposable
         Api = "http://127.0.0.1:" + port;
         Environment.SetEnvironmentVariable("LAUNCHER_API", Api);
 
-        for (var waited = 0; !Answers(port); waited += 100)
+        Poll(() => Answers(port), () => "the update server did not start", 10);
+    }
+
+    /// <summary>Waits the given seconds for the condition, else fails with the message.</summary>
+    public static void Poll(Func<bool> condition, Func<string> failure, int seconds = 30)
+    {
+        for (var waited = 0; !condition(); waited += 50)
         {
-            Assert.True(waited < 10000, "the update server did not start");
-            Thread.Sleep(100);
+            if (waited > seconds * 1000) Assert.Fail(failure());
+            Thread.Sleep(50);
         }
     }
 
@@ -114,19 +120,10 @@ public sealed class Run
 
     public T On<T>(Func<T> action) => (T)_form.Invoke(action);
 
-    public void Until(Func<bool> condition)
+    public void Until(Func<bool> condition) => Server.Poll(() =>
     {
-        for (var waited = 0; ; waited += 50)
-        {
-            try
-            {
-                if (On(condition)) return;
-            }
-            catch (Exception e) when (e is ObjectDisposedException or InvalidOperationException) { }
-            if (waited > 30000) Assert.Fail("timed out; the status reads: " + _form.Controls[0].Text);
-            Thread.Sleep(50);
-        }
-    }
+        try { return On(condition); } catch (Exception e) when (e is ObjectDisposedException or InvalidOperationException) { return false; }
+    }, () => "timed out; the status reads: " + _form.Controls[0].Text);
 
     public Button Button(string text) => On(() => _form.Controls.OfType<Button>().Single(b => b.Visible && b.Text == text));
 

@@ -113,8 +113,9 @@ public sealed class JobTests : IClassFixture<Server>
         var run = new Run();
 
         run.Until(() => run.Status == "SecondEye 1.0.0 is ready." && run.Button("Start").Enabled);
-        Assert.Contains("1.0.0  ·  " + DateTime.Today.ToString("d MMM yyyy", CultureInfo.InvariantCulture), run.On(run.Texts));
-        Assert.Contains("•  Notes of 1.0.0.", run.On(run.Texts));
+        var texts = run.On(run.Texts);
+        Assert.Contains("1.0.0  ·  " + DateTime.Today.ToString("d MMM yyyy", CultureInfo.InvariantCulture), texts);
+        Assert.Contains("•  Notes of 1.0.0.", texts);
         Assert.False(File.Exists(Path.Combine(_root, "changelog-seen")));
         Assert.False(File.Exists(Path.Combine(_root, "app", "args.txt")));
         run.Click("Start");
@@ -220,12 +221,7 @@ public sealed class JobTests : IClassFixture<Server>
     {
         var record = Path.Combine(_root, "app", "args.txt");
 
-        for (var waited = 0; !File.Exists(record); waited += 100)
-        {
-            Assert.True(waited < 30000, "the app was not started");
-            Thread.Sleep(100);
-        }
-
+        Server.Poll(() => File.Exists(record), () => "the app was not started");
         Thread.Sleep(100);
         return File.ReadAllText(record).Trim();
     }
