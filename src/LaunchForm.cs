@@ -209,8 +209,8 @@ internal sealed class LaunchForm : Form
 
         Latest? latest = null;
 
-        // Any failure of the latest-version check is swallowed and treated like "nothing
-        // published". The installed app is then used if present.
+        // A failure of the latest-version check is treated like "nothing published", so the
+        // installed app is used if present. Without one, a connection failure is shown as it is.
         try
         {
             using var response = await http.GetAsync(Api.TrimEnd('/') + "/update/latest");
@@ -225,6 +225,7 @@ internal sealed class LaunchForm : Form
                 RenderChangelog(latest.Changelog);
             }
         }
+        catch (Exception e) when ((e is HttpRequestException or TaskCanceledException) && !File.Exists(AppExe)) { throw; }
         catch { }
 
         var installed = File.Exists(VersionFile) ? File.ReadAllText(VersionFile).Trim() : "";
@@ -449,7 +450,7 @@ internal sealed class LaunchForm : Form
     private void RenderRisk(bool neutral)
     {
         _log.SuspendLayout();
-        _log.Controls.Clear();
+        ClearLog();
         // The 28 pixels leave room for the scrollbar and padding. At the panel's width of 328
         // labels wrap at 300, never below 80.
         int top = 10, width = Math.Max(80, _log.ClientSize.Width - 28);
@@ -502,10 +503,31 @@ internal sealed class LaunchForm : Form
         _status.Text = text;
     }
 
+    /// <summary>
+    /// Empties the panel and disposes the controls it held, with the fonts made for them. Labels
+    /// without a font of their own share the panel's, which stays.
+    /// </summary>
+    private void ClearLog()
+    {
+        foreach (var old in _log.Controls.Cast<Control>().ToArray())
+        {
+            var font = old.Font;
+
+            old.Dispose();
+
+            if (font != _log.Font)
+            {
+                font.Dispose();
+            }
+        }
+
+        _log.Controls.Clear();
+    }
+
     private void RenderChangelog(IReadOnlyList<Entry> entries)
     {
         _log.SuspendLayout();
-        _log.Controls.Clear();
+        ClearLog();
         var top = 10; var width = Math.Max(80, _log.ClientSize.Width - 28);
 
         foreach (var entry in entries)
