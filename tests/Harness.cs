@@ -24,7 +24,9 @@ public sealed class Server : IDisposable
         listener.Start();
         var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
-        _python = Process.Start("python3", $"-m http.server --bind 127.0.0.1 --directory {Release} {port}");
+        // Each answer comes after 0.1 s, as over a network. An answer that came at once could let the
+        // launcher finish its run inside the Shown event, before a test has seen the form open.
+        _python = Process.Start(new ProcessStartInfo("python3", "-c \"import http.server as h, time, sys; C = h.SimpleHTTPRequestHandler; get = C.do_GET; C.do_GET = lambda s: (time.sleep(0.1), get(s)); h.test(C, port=int(sys.argv[1]), bind='127.0.0.1')\" " + port) { WorkingDirectory = Release });
         Api = "http://127.0.0.1:" + port;
         Environment.SetEnvironmentVariable("LAUNCHER_API", Api);
 
