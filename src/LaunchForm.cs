@@ -208,6 +208,7 @@ internal sealed class LaunchForm : Form
         http.DefaultRequestHeaders.TryAddWithoutValidation("User-Agent", "SecondEye-Launcher/0.3.9");
 
         Latest? latest = null;
+        Exception? failure = null;
 
         // A failure of the latest-version check is treated like "nothing published", so the
         // installed app is used if present. Without one, a connection failure is shown as it is.
@@ -225,7 +226,7 @@ internal sealed class LaunchForm : Form
                 RenderChangelog(latest.Changelog);
             }
         }
-        catch (Exception e) when ((e is HttpRequestException or TaskCanceledException) && !File.Exists(AppExe)) { throw; }
+        catch (Exception e) when (e is HttpRequestException or TaskCanceledException) { failure = e; }
         catch { }
 
         var installed = File.Exists(VersionFile) ? File.ReadAllText(VersionFile).Trim() : "";
@@ -235,7 +236,7 @@ internal sealed class LaunchForm : Form
         {
             if (!File.Exists(AppExe))
             {
-                throw new InvalidOperationException("No SecondEye build is published yet.");
+                throw failure ?? new InvalidOperationException("No SecondEye build is published yet.");
             }
 
             return ShouldPause(installed);
