@@ -165,11 +165,11 @@ internal sealed class LaunchForm : Form
 
                 await _go.Task;
                 // Recording the version as seen makes the changelog pause happen once per version.
-                var latestVersion = File.Exists(VersionFile) ? File.ReadAllText(VersionFile).Trim() : "";
+                var installedVersion = File.Exists(VersionFile) ? File.ReadAllText(VersionFile).Trim() : "";
 
-                if (latestVersion.Length > 0)
+                if (installedVersion.Length > 0)
                 {
-                    File.WriteAllText(SeenFile, latestVersion);
+                    File.WriteAllText(SeenFile, installedVersion);
                 }
             }
 
